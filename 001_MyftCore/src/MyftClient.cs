@@ -140,6 +140,7 @@ namespace MyftCore
 				}
 
 				doc.Load(response.GetResponseStream());
+				response.Close();
 				return doc;
 			}
 			catch (WebException ex)
