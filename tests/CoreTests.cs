@@ -18,10 +18,7 @@ namespace MyftTests
         public DatabaseTest()
         {
             File.Delete("myft.db");
-            System.Data.SQLite.SQLiteConnection conn = new System.Data.SQLite.SQLiteConnection("Data Source=myft.db");
-            conn.Open();
-            new System.Data.SQLite.SQLiteCommand(File.ReadAllText("myft.sql"), conn).ExecuteNonQuery();
-            conn.Close();
+            MyftApp.Program.CreateDatabase();
         }
 
         public static MyftStatus NewStatus(long id, string createdAt)
