@@ -39,7 +39,7 @@ namespace MyftApp
             Place(m_textUser, "m_textUser", "", 85, 10, 150, topLeft);
             Place(m_buttonGet, "m_buttonGet", "Get favorites", 245, 8, 110, topLeft);
             Place(m_labelStatus, "m_labelStatus", "", 365, 13, 585, topLeft | AnchorStyles.Right);
-            Place(m_listStatus, "m_listStatus", "", 10, 45, 560, AnchorStyles.Top | AnchorStyles.Bottom | bottomLeft | AnchorStyles.Right);
+            Place(m_listStatus, "m_listStatus", "", 10, 45, 560, AnchorStyles.Top | bottomLeft | AnchorStyles.Right);
             m_listStatus.Height = 500;
             Place(m_buttonHide, "m_buttonHide", "Hide", 10, 558, 80, bottomLeft);
             Place(m_labelCount, "m_labelCount", "", 100, 563, 470, bottomLeft);

@@ -186,7 +186,6 @@ namespace BrightIdeasSoftware
 
         public IEnumerable Roots
         {
-            get { return m_roots; }
             set
             {
                 m_roots = value;
