@@ -160,11 +160,11 @@ namespace MyftTests
         public void ToUri_LeavesOutTheSinceIdAtMinusOne()
         {
             MyftFavorites fav = new MyftFavorites("bob");
-            Assert.Equal("http://api.twitter.com/1/favorites.xml?id=bob&page=1&include_entites=True&count=20", fav.ToUri());
+            Assert.Equal("http://api.twitter.com/1/favorites.xml?id=bob&page=1&include_entities=True&count=20", fav.ToUri());
 
             fav.m_sinceid = 0;
             fav.m_page = 2;
-            Assert.EndsWith("?id=bob&since_id=0&page=2&include_entites=True&count=20", fav.ToUri());
+            Assert.EndsWith("?id=bob&since_id=0&page=2&include_entities=True&count=20", fav.ToUri());
         }
 
         [Fact]
@@ -216,6 +216,7 @@ namespace MyftTests
                 CustomTraceListener.DebugLog("dropped {0}", 1);
                 CustomTraceListener.InfoLog("dropped");
                 CustomTraceListener.WarningLog("kept {0}", 2);
+                CustomTraceListener.ErrorLog("no such column: {id}");
                 CustomTraceListener.ExceptionLog(new Exception("outer", new Exception("inner")), "failed {0}", 3);
             }
             finally
@@ -226,11 +227,12 @@ namespace MyftTests
             }
 
             string[] lines = File.ReadAllLines("test.log");
-            Assert.Equal(2, lines.Length);
+            Assert.Equal(3, lines.Length);
             int split = lines[0].IndexOf(": Warning: ");
             Assert.Equal("kept 2", lines[0].Substring(split + 11));
             DateTime.Parse(lines[0].Substring(0, split));
-            Assert.Contains(": failed 3. Exception: outer. InnerException: inner. Stack Trace: ", lines[1]);
+            Assert.EndsWith(": Error: no such column: {id}", lines[1]);
+            Assert.Contains(": failed 3. Exception: outer. InnerException: inner. Stack Trace: ", lines[2]);
         }
     }
 }

@@ -55,6 +55,9 @@ namespace MyftTests
             Assert.Equal(4, DBRecipient.GetWithName("alice")[0].m_sinceid);
 
             Assert.True(Fetch("nobody").IsError());
+
+            File.Delete("myft.db");
+            Assert.True(Fetch("alice").IsError());
         }
     }
 }

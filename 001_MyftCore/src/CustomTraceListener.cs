@@ -158,7 +158,7 @@ namespace MyftCore
     /// <param name="text">The test to write.</param>
     public static void DebugLog(string text)
     {
-      CustomTraceListener.TraceLog(TraceLevel.Verbose, text);
+      CustomTraceListener.TraceLog(TraceLevel.Verbose, "{0}", text);
     }
 
     /// <summary>
@@ -177,7 +177,7 @@ namespace MyftCore
     /// <param name="text">The test to write.</param>
     public static void InfoLog(string text)
     {
-      CustomTraceListener.TraceLog(TraceLevel.Info, text);
+      CustomTraceListener.TraceLog(TraceLevel.Info, "{0}", text);
     }
 
     /// <summary>
@@ -196,7 +196,7 @@ namespace MyftCore
     /// <param name="text">The test to write.</param>
     public static void WarningLog(string text)
     {
-      CustomTraceListener.TraceLog(TraceLevel.Warning, text);
+      CustomTraceListener.TraceLog(TraceLevel.Warning, "{0}", text);
     }
 
     /// <summary>
@@ -215,7 +215,7 @@ namespace MyftCore
     /// <param name="text">The test to write.</param>
     public static void ErrorLog(string text)
     {
-      CustomTraceListener.TraceLog(TraceLevel.Error, text);
+      CustomTraceListener.TraceLog(TraceLevel.Error, "{0}", text);
     }
 
     /// <summary>

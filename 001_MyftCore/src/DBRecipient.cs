@@ -122,6 +122,7 @@ namespace MyftCore
       catch (Exception ex)
       {
         CustomTraceListener.ErrorLog(ex.Message);
+        return null;
       }
       return listRecipient;
     }

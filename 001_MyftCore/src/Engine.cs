@@ -21,12 +21,22 @@ namespace MyftCore
 
       MyftRecipient recipient = null;
       List<MyftRecipient> listOfRecipients = DBRecipient.GetWithName(name);
+      // A failed lookup or insert ends the run with -1, as the client reports its other failures.
+      if (listOfRecipients == null)
+      {
+        m_error = -1;
+        return;
+      }
       if (listOfRecipients.Count == 0)
       {
         CustomTraceListener.DebugLog("New recipient: {0}", name);
         recipient = new MyftRecipient();
         recipient.m_name = name;
-        DBRecipient.Create(recipient);
+        if (DBRecipient.Create(recipient) == null)
+        {
+          m_error = -1;
+          return;
+        }
       }
       else
       {
@@ -82,9 +92,9 @@ namespace MyftCore
         System.Threading.Thread.Sleep(m_delayBetweenRequest);
       }
 
-      // sinceid and last check are saved only when the client reports no error, so a failed run is
-      // retried from the old marker.
-      if (client.m_error == 0)
+      // sinceid and last check are saved only when the client reports no error (0 or a 2xx status),
+      // so a failed run is retried from the old marker.
+      if (client.m_error == 0 || (client.m_error >= 200 && client.m_error <= 299))
       {
         recipient.m_lastCheck = DateTime.Now;
         DBRecipient.Modify(recipient);

@@ -102,6 +102,7 @@ namespace MyftCore
 
         public XmlDocument GetResponse(string uri, string username, string password, bool post)
 		{
+			m_error = 0;
 			try
 			{
 				WebRequest request = WebRequest.Create(new Uri(uri));
@@ -139,8 +140,14 @@ namespace MyftCore
 					}
 				}
 
-				doc.Load(response.GetResponseStream());
-				response.Close();
+				try
+				{
+					doc.Load(response.GetResponseStream());
+				}
+				finally
+				{
+					response.Close();
+				}
 				return doc;
 			}
 			catch (WebException ex)

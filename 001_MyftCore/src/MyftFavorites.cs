@@ -21,7 +21,7 @@ namespace MyftCore
         /// <summary>
         /// Builds the request URI. Each option is joined with "&amp;" only when something precedes
         /// it, e.g. id "bob", page 1, count 20 gives
-        /// "?id=bob&amp;page=1&amp;include_entites=True&amp;count=20".
+        /// "?id=bob&amp;page=1&amp;include_entities=True&amp;count=20".
         /// </summary>
         public string ToUri()
         {
@@ -53,7 +53,7 @@ namespace MyftCore
                 options += "&";
             
             // bool.ToString yields "True" or "False", capitalised.
-            options += "include_entites=" + m_includeentities.ToString();
+            options += "include_entities=" + m_includeentities.ToString();
 
             if(options.Length > 0)
                 options += "&";

@@ -100,10 +100,8 @@ namespace MyftApp
                     }
                 }
                 
-                    // This removal and the counter refresh run even when no category was found, so
-                    // a drop beside a parentless row takes the items out of the flat list without
-                    // changing their category.
-                    if (args.SourceListView != this.ListView) args.SourceListView.RemoveObjects(args.SourceModels);
+                    // The items leave the flat list only when a category was found.
+                    if (newCategoryId != -1 && args.SourceListView != this.ListView) args.SourceListView.RemoveObjects(args.SourceModels);
 
                     if (m_form != null) m_form.RefreshCount();
                     break;

@@ -46,7 +46,7 @@ namespace FeedServer
 
                         string status;
                         byte[] body = Encoding.UTF8.GetBytes(Answer(dataFile, requestLine[1], out status));
-                        byte[] head = Encoding.ASCII.GetBytes(string.Format("HTTP/1.0 {0}\r\nContent-Type: text/xml; charset=utf-8\r\n" +
+                        byte[] head = Encoding.ASCII.GetBytes(string.Format("HTTP/1.0 {0}\r\nStatus: {0}\r\nContent-Type: text/xml; charset=utf-8\r\n" +
                             "Content-Length: {1}\r\nConnection: close\r\n\r\n", status, body.Length));
                         stream.Write(head, 0, head.Length);
                         stream.Write(body, 0, body.Length);
