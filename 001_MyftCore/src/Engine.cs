@@ -92,16 +92,13 @@ namespace MyftCore
         System.Threading.Thread.Sleep(m_delayBetweenRequest);
       }
 
-      // sinceid and last check are saved only when the client reports no error (0 or a 2xx status),
-      // so a failed run is retried from the old marker.
-      if (client.m_error == 0 || (client.m_error >= 200 && client.m_error <= 299))
+      // sinceid and last check are saved only when the client's code is no error by IsError, so a
+      // failed run is retried from the old marker.
+      m_error = client.m_error;
+      if (!IsError())
       {
         recipient.m_lastCheck = DateTime.Now;
         DBRecipient.Modify(recipient);
-      }
-      else
-      {
-        m_error = client.m_error;
       }
     }
 
