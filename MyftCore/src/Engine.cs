@@ -10,7 +10,7 @@ namespace MyftCore
   public class Engine
   {
     public int m_delayBetweenRequest = 1 * 1000;
-    public int m_maxRequestNumner = 100;
+    public int m_maxRequestNumber = 100;
     public int m_stats_new = 0;
     public int m_stats_total = 0;
     public int m_error = 0;
@@ -54,7 +54,7 @@ namespace MyftCore
 
       // Hard cap on requests; at 100 requests with a 1000 ms pause a run lasts at least 100
       // seconds.
-      for (int i = 0; i < this.m_maxRequestNumner; i++)
+      for (int i = 0; i < this.m_maxRequestNumber; i++)
       {
         string url = fav.ToUri();
         CustomTraceListener.DebugLog("Url: {0}", url);
