@@ -31,7 +31,7 @@ namespace MyftApp
             if (args.SourceListView == this.ListView)
             {
                 args.Effect = DragDropEffects.None;
-                args.DropTargetLocation = BrightIdeasSoftware.DropTargetLocation.None; ;
+                args.DropTargetLocation = BrightIdeasSoftware.DropTargetLocation.None;
             }
 
             ArrayList dragObjects = args.SourceModels as ArrayList;
@@ -43,7 +43,7 @@ namespace MyftApp
                     if (!(dragObject is MyftCore.MyftStatus))
                     {
                         args.Effect = DragDropEffects.None;
-                        args.DropTargetLocation = BrightIdeasSoftware.DropTargetLocation.None; ;
+                        args.DropTargetLocation = BrightIdeasSoftware.DropTargetLocation.None;
                         break;
                     }
                 }
