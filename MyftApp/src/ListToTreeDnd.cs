@@ -69,16 +69,16 @@ namespace MyftApp
                 BrightIdeasSoftware.TreeListView tlView = (BrightIdeasSoftware.TreeListView)args.ListView;
                 // A category row gives its own id, a status row gives its parent's id, so dropping
                 // next to a sibling joins that sibling's category.
-                Object tempParent = tlView.GetParent(olvListItem.RowObject);
+                Object parent = tlView.GetParent(olvListItem.RowObject);
                 // -1 means no category; if it stays -1 nothing is saved.
                 int newCategoryId = -1;
                 if (olvListItem.RowObject is MyftCore.MyftCategory)
                 {
                     newCategoryId = ((MyftCore.MyftCategory)olvListItem.RowObject).m_id;
                 }
-                else if (tempParent != null)
+                else if (parent != null)
                 {
-                    MyftCore.MyftCategory category = tempParent as MyftCore.MyftCategory;
+                    MyftCore.MyftCategory category = parent as MyftCore.MyftCategory;
                     if (category != null) newCategoryId = category.m_id;
                 }
 
